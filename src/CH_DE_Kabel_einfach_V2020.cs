@@ -30,8 +30,6 @@ namespace Subassembly
 				needRebuildTemplate = true ;
 			else
 			{
-				// With a dll present but no template, the constructor returns before loading
-				// anything, so the method fields stay null and every forwarding call fails.
 				if ( System.IO.File.Exists (templateFile) == true )
 				{
 					// Check if rebuild Template Dll is needed
@@ -40,8 +38,6 @@ namespace Subassembly
 					if ( proxyDllLastWriteTime < templateFileLastWriteTime )
 						needRebuildTemplate = true ;				
 				}
-				else
-					return ;					
 			}
 			
 			if ( needRebuildTemplate == true )
@@ -105,7 +101,7 @@ namespace Subassembly
     		    // A compile with errors throws, which aborts the static constructor before
     		    // InitializeMethods runs.
     		    if (compilerResult.Errors.HasErrors)
-    			    throw new ApplicationException ("Failed to compile assembly from source!" + compilerResult.Errors.ToString()) ;
+    			    throw new ApplicationException ("Failed to compile assembly from source!" + String.Join (Environment.NewLine, System.Linq.Enumerable.Cast<Object> (compilerResult.Errors))) ;
 			}
 			finally
 			{

@@ -64,12 +64,21 @@ public class HostTests : IDisposable
 	}
 
 	[Fact]
+	public void ProxyDllWithoutTemplateIsLoaded ()
+	{
+		Start () ;
+		File.Delete (Template) ;
+		AssertAllCalls (Start ().Output) ;
+	}
+
+	[Fact]
 	public void TemplateThatDoesNotCompileFailsAndLeavesNoDll ()
 	{
 		File.WriteAllText (Template, "not C#") ;
 		var result = Start () ;
 		Assert.NotEqual (0, result.Code) ;
 		Assert.Contains ("Failed to compile assembly from source!", result.Error) ;
+		Assert.Matches ("error CS[0-9]{4}", result.Error) ;
 		Assert.False (File.Exists (ProxyDll)) ;
 	}
 }
