@@ -65,8 +65,8 @@ namespace Subassembly
 		
 		private static void InitializeMethods (string dllFile)
 		{
-			// Any load, lookup or construction failure is swallowed, leaving the fields null; the
-			// forwarding methods then throw on first use.
+			// Any load, lookup or construction failure is thrown on, so it aborts the static
+			// constructor with its own cause.
 			try
 			{
   	            // load assembly and look for type		
@@ -83,6 +83,7 @@ namespace Subassembly
 			}
 			catch ( Exception )
 			{
+				throw ;
 			}
 		}
 		

@@ -81,4 +81,11 @@ public class HostTests : IDisposable
 		Assert.Matches ("error CS[0-9]{4}", result.Error) ;
 		Assert.False (File.Exists (ProxyDll)) ;
 	}
+
+	[Fact]
+	public void ProxyWithoutTheClassFailsWithTheLoadError ()
+	{
+		File.WriteAllText (Template, File.ReadAllText (Template).Replace ("%SubassemblyClassName_Proxy%", "Other")) ;
+		Assert.Contains ("TypeLoadException", Start ().Error) ;
+	}
 }
