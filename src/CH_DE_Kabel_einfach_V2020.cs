@@ -114,22 +114,22 @@ namespace Subassembly
 	  	public void Draw () 
 	  	{
    			// Called through reflection with no arguments, so the template's Draw must take none.
-   			_DrawMethod.Invoke (_subassemblyProxy, (object[]) null) ; 
+   			_DrawMethod.Invoke (_subassemblyProxy, null) ; 
 	  	}
 	  	
 	  	public void GetLogicalNames () 
 	  	{
-   			_GetLogicalNamesMethod.Invoke (_subassemblyProxy, (object[]) null) ; 
+   			_GetLogicalNamesMethod.Invoke (_subassemblyProxy, null) ; 
 	  	}
 	  	
 	  	public void GetOutputParameters () 
 	  	{
-   			_GetOutputParametersMethod.Invoke (_subassemblyProxy, (object[]) null) ; 
+   			_GetOutputParametersMethod.Invoke (_subassemblyProxy, null) ; 
 	  	}
 	  	
 	  	public void GetInputParameters () 
 	  	{
-   			_GetInputParametersMethod.Invoke (_subassemblyProxy, (object[]) null) ; 
+   			_GetInputParametersMethod.Invoke (_subassemblyProxy, null) ; 
 	  	}
 	  	
 	}
