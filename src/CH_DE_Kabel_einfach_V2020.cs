@@ -47,10 +47,10 @@ namespace Subassembly
 				string commonCodeTemplate = System.IO.File.ReadAllText (templateFile) ;
 				String sourceCodes = commonCodeTemplate.Replace ("%SubassemblyClassName_Proxy%", "CH_DE_Kabel_einfach_V2020").Replace ("%XamlFileName_Proxy%", "258f04ec7c394ca09121025f5e7de4cb").Replace ("%Version_Proxy%", "13.0.613.0") ;			
 				
-				String systemDLL = "System.Windows.Forms.dll" ;
-				String codedomDLL = "Microsoft.CSharp.dll" ;
+				String windowsFormsDLL = "System.Windows.Forms.dll" ;
+				String microsoftCSharpDLL = "Microsoft.CSharp.dll" ;
 				String sysDLL = "System.dll" ;
-				string[] assembliesReferenced = {systemDLL, codedomDLL, sysDLL} ; 		
+				string[] assembliesReferenced = {windowsFormsDLL, microsoftCSharpDLL, sysDLL} ; 		
 			  
   				// The old dll is deleted before compiling, so a failed compile leaves no dll and
   				// forces a rebuild on the next load.
