@@ -20,8 +20,8 @@ namespace Subassembly
 			// Create new dll based on template and XAML.
 			string executingAssemblyFolder = System.IO.Path.GetDirectoryName (Assembly.GetExecutingAssembly ().Location) ;
 			string proxyDllFile = System.IO.Path.Combine (executingAssemblyFolder, "258f04ec7c394ca09121025f5e7de4cb_Proxy.dll") ;
-			string curAssemblyPath = System.IO.Path.GetDirectoryName (System.Windows.Forms.Application.ExecutablePath) ;
-			string templateFile = System.IO.Path.Combine (curAssemblyPath, "ProxyDllTemplate.tpl") ;
+			string executableFolder = System.IO.Path.GetDirectoryName (System.Windows.Forms.Application.ExecutablePath) ;
+			string templateFile = System.IO.Path.Combine (executableFolder, "ProxyDllTemplate.tpl") ;
 			bool needRebuildTemplate = false ;
 			
 			// Rebuild when the dll is missing, or when the template's write time is later than the
